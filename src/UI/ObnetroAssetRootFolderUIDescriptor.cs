@@ -1,0 +1,13 @@
+using EPiServer.Shell;
+using Obnetro.Optimizely.DamConnector.Content;
+
+namespace Obnetro.Optimizely.DamConnector.UI
+{
+    [UIDescriptorRegistration]
+    internal class ObnetroAssetRootFolderUIDescriptor : UIDescriptor<ObnetroAssetRootFolder>
+    {
+        public ObnetroAssetRootFolderUIDescriptor() : base("epi-iconObjectFolder")
+        {
+        }
+    }
+}
