@@ -49,7 +49,7 @@ public sealed class SiteFixture : IAsyncLifetime
 
     public async Task<string> Link(string parent, string name) => (await Child(parent, name)).GetProperty("contentLink").GetString();
 
-    private static int FreePort()
+    public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
