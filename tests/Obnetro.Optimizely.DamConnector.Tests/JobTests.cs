@@ -228,7 +228,7 @@ public class JobTests(SiteFixture site)
     }
 
     [Fact]
-    public async Task Assets_pane_component_and_repository()
+    public async Task Assets_pane_component_repository_and_widget_files()
     {
         var component = (await site.Get("/episerver/shell/stores/component?area=/episerver/cms/assets/defaultgroup")).EnumerateArray().Single();
         Assert.Equal(("obnetro-dam-connector/AssetsViewer", "obnetro-assets"),
@@ -238,5 +238,8 @@ public class JobTests(SiteFixture site)
         var repository = await site.Get("/episerver/shell/stores/repository/obnetro-assets");
         Assert.Equal(["obnetro.optimizely.damconnector.content.obnetromediaasset"], repository.GetProperty("linkableTypes").EnumerateArray().Select(t => t.GetString()));
         Assert.Equal(site.Root, repository.GetProperty("roots")[0].GetString());
+
+        Assert.Contains("<add name=\"obnetro-dam-connector\" path=\"ClientResources/Scripts\" />", await site.Http.GetStringAsync("/episerver/Obnetro.Optimizely.DamConnector/module.config"));
+        Assert.Contains("epi-cms/asset/HierarchicalList", await site.Http.GetStringAsync("/episerver/Obnetro.Optimizely.DamConnector/ClientResources/Scripts/AssetsViewer.js"));
     }
 }
