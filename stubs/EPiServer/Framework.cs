@@ -1,5 +1,4 @@
 // Stand-in for Optimizely CMS 12: the framework's attributes, initialization, service location, blobs and cache.
-using EPiServer.Core;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
 
