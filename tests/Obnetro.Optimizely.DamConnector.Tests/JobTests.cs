@@ -65,6 +65,12 @@ public class JobTests(SiteFixture site)
         var video = await site.Get($"/episerver/cms/stores/contentdata/{await site.Link(site.Root, "Launch.mp4")}");
         Assert.Equal(42.5, video.GetProperty("properties").GetProperty("Duration").GetDouble());
         Assert.Equal("ext-launch", video.GetProperty("properties").GetProperty("ObnetroExternalId").GetString());
+
+        // No release date is live at once; a future one waits.
+        var status = new List<VersionStatus>();
+        foreach (var name in new[] { "Brochure.pdf", "Teaser.png" })
+            status.Add(Service<IContentLoader>().Get<ObnetroMediaAsset>(ContentReference.Parse(await site.Link(site.Root, name))).Status);
+        Assert.Equal([VersionStatus.Published, VersionStatus.DelayedPublish], status);
     }
 
     [Fact]

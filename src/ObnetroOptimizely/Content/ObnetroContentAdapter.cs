@@ -92,7 +92,7 @@ public class ObnetroContentAdapter : IObnetroContentAdapter
         obnetroContent.IsPendingPublish = false;
         obnetroContent.StopPublish = assetMetadataDto.ExpirationDate;
         obnetroContent.StartPublish = assetMetadataDto.ReleaseDate;
-        if (!obnetroContent.StartPublish.HasValue || obnetroContent.StartPublish.Value > DateTime.Now)
+        if (obnetroContent.StartPublish.HasValue && obnetroContent.StartPublish.Value > DateTime.Now)
         {
             obnetroContent.Status = VersionStatus.DelayedPublish;
         }
