@@ -133,8 +133,8 @@ public class ObnetroContentAdapter : IObnetroContentAdapter
         var buildingContext = new BuildingContext(contentType) { Parent = _obnetroEntryPoint };
         var newContent = _contentFactory.CreateContent(contentType, buildingContext) as ObnetroAssetFolder;
 
-        var mappedIdentityToCreateFrom = MappedIdentity.ConstructExternalIdentifier("obnetro-assets", categoryMetadataDto.Id);
-        var mappedIdentity = _identityService.Get(mappedIdentityToCreateFrom, true);
+        var externalId = MappedIdentity.ConstructExternalIdentifier("obnetro-assets", categoryMetadataDto.Id);
+        var mappedIdentity = _identityService.Get(externalId, true);
 
         // Set content properties to the mapped properties
         newContent.ContentLink = mappedIdentity.ContentLink;

@@ -99,29 +99,29 @@ namespace Obnetro.Optimizely.DamConnector.Content
 
             Task.WaitAll(tCats, tAssets);
 
-            var folders = tCats.Result?.Select(w => {
-                var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(w);
+            var folders = tCats.Result?.Select(category => {
+                var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(category);
                 return new GetChildrenReferenceResult() { ContentLink = mappedIdentity.ContentLink, ModelType = typeof(ObnetroAssetFolder) };
             }) ?? Enumerable.Empty<GetChildrenReferenceResult>();
 
-            var assets = tAssets.Result?.Items?.Select(w =>
+            var assets = tAssets.Result?.Items?.Select(asset =>
             {
-                var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(w);
+                var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(asset);
                 return new GetChildrenReferenceResult() { ContentLink = mappedIdentity.ContentLink, IsLeafNode = true, ModelType = typeof(ObnetroMediaAsset) };
             }) ?? Enumerable.Empty<GetChildrenReferenceResult>();
 
             return folders.Union(assets).ToList();
         }
 
-        GetChildrenReferenceResult GetFolder(ObnetroCategory w)
+        GetChildrenReferenceResult GetFolder(ObnetroCategory category)
         {
-            var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(w);
+            var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(category);
             return new GetChildrenReferenceResult() { ContentLink = mappedIdentity.ContentLink, ModelType = typeof(ObnetroAssetFolder) };
         }
 
-        GetChildrenReferenceResult GetAsset(ObnetroAsset w)
+        GetChildrenReferenceResult GetAsset(ObnetroAsset asset)
         {
-            var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(w);
+            var mappedIdentity = ObnetroRepository.Service.GetOrCreateMappedIdentity(asset);
             return new GetChildrenReferenceResult() { ContentLink = mappedIdentity.ContentLink, IsLeafNode = true, ModelType = typeof(ObnetroMediaAsset) };
         }
     }

@@ -113,10 +113,10 @@ public class ObnetroGetPagedChildrenQuery : IContentQuery
             return new QueryRange<IContent>(Enumerable.Empty<IContent>(), contentParameters.Range);
         }
 
-        var items = results.Items.Select(w =>
+        var items = results.Items.Select(asset =>
         {
-            var mappedIdentity = _obnetroRepository.GetOrCreateMappedIdentity(w);
-            var metadataDto = _metadataSerializer.MapToAssetMetadataDto(w);
+            var mappedIdentity = _obnetroRepository.GetOrCreateMappedIdentity(asset);
+            var metadataDto = _metadataSerializer.MapToAssetMetadataDto(asset);
             return _contentAdapter.ConvertToObnetroMediaAsset(metadataDto, mappedIdentity);
         });
 

@@ -105,10 +105,10 @@ public class ObnetroSearchAssetsQuery : IContentQuery
             return new QueryRange<IContent>(Enumerable.Empty<IContent>(), contentParameters.Range);
         }
 
-        var items = results.Items.Select(w =>
+        var items = results.Items.Select(asset =>
         {
-            var mappedIdentity = _obnetroRepository.GetOrCreateMappedIdentity(w);
-            var metadataDto = _serializer.MapToAssetMetadataDto(w);
+            var mappedIdentity = _obnetroRepository.GetOrCreateMappedIdentity(asset);
+            var metadataDto = _serializer.MapToAssetMetadataDto(asset);
             return _contentAdapter.ConvertToObnetroMediaAsset(metadataDto, mappedIdentity);
         });
 
