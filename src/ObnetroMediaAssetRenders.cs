@@ -18,7 +18,7 @@ namespace Obnetro.Optimizely.DamConnector
         };
 
         public ObnetroMediaAssetEndpoint() 
-            : base(null, new EndpointMetadataCollection(ObnetroMediaAssetEndpoint._mediaContentActionDescriptor), "ObnetroMediaAssetPreviewEndpoint")
+            : base(null, new EndpointMetadataCollection(_mediaContentActionDescriptor), "ObnetroMediaAssetPreviewEndpoint")
         {
         }
     }
@@ -41,7 +41,7 @@ namespace Obnetro.Optimizely.DamConnector
 
         public ObnetroMediaAssetPreviewEndpoint(
             ObnetroMediaAssetEditRenderer renderer)
-            : base(renderer.InvokeAsync, new EndpointMetadataCollection(ObnetroMediaAssetPreviewEndpoint._mediaContentActionDescriptor, _authorizeContentAttribute, _authorizeEditAttribute), "ObnetroMediaAssetPreviewEndpoint")
+            : base(renderer.InvokeAsync, new EndpointMetadataCollection(_mediaContentActionDescriptor, _authorizeContentAttribute, _authorizeEditAttribute), "ObnetroMediaAssetPreviewEndpoint")
         {
         }
     }

@@ -1,6 +1,7 @@
 using EPiServer.Scheduler;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Collections.Generic;
 using System.Text;
 using Microsoft.Extensions.Options;
 using EPiServer.PlugIn;
@@ -98,7 +99,7 @@ namespace Obnetro.Optimizely.DamConnector.Jobs
             return result.ToString();
         }
 
-        private int UpdateAssets(System.Collections.Generic.List<ObnetroAsset> assets, StringBuilder result, out int errors)
+        private int UpdateAssets(List<ObnetroAsset> assets, StringBuilder result, out int errors)
         {
             int totalCount = 0;
             errors = 0;

@@ -12,15 +12,13 @@ namespace Obnetro.Optimizely.DamConnector.Content.Metadata
         }
         public virtual ObnetroCategoryMetadataDto MapToCategoryDto(ObnetroCategory category)
         {
-            var data = new ObnetroCategoryMetadataDto()
+            return new ObnetroCategoryMetadataDto()
             {
                 Id = category.Id,
                 Name = category.Name,
                 Parts = category.Parts,
                 Path = category.Path
             };
-
-            return data;
         }
 
         public virtual ObnetroCategoryMetadataDto DeserializeCategoryMetadata(string data)
@@ -35,7 +33,7 @@ namespace Obnetro.Optimizely.DamConnector.Content.Metadata
 
         public virtual ObnetroAssetMetadataDto MapToAssetMetadataDto(ObnetroAsset asset)
         {
-            var data = new ObnetroAssetMetadataDto()
+            return new ObnetroAssetMetadataDto()
             {
                 Id = asset.Id,
                 ExternalId = asset.ExternalId,
@@ -48,8 +46,6 @@ namespace Obnetro.Optimizely.DamConnector.Content.Metadata
                 ThumbnailLink = asset.Thumbnails?["125px"]?.Url,
                 DownloadLink = asset.Links?.Download
             };
-
-            return data;
         }
 
         public virtual ObnetroAssetMetadataDto DeserializeAssetMetadata(string data)
